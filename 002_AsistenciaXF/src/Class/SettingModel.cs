@@ -1,0 +1,9 @@
+namespace AsistenciaXF.Class
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    class SettingModel
+    {
+    }
+}
