@@ -1,21 +1,17 @@
 using AsistenciaXF.Models;
-using AsistenciaXF.ViewModels;
 using Android.Graphics;
 using System;
 using System.Drawing;
 using System.IO;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Register.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Register.Services;
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.CommunityToolkit.Converters;
 using Xamarin.Forms.Internals;
 using static Android.Graphics.Bitmap;
-using PCL = MelletiaLibREST;
-using Java.Time;
+using PCL = AsistenciaXF;
 using Xamarin.Essentials;
 
 namespace AsistenciaXF.Pages

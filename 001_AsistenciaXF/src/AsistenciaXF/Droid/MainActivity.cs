@@ -1,4 +1,3 @@
-using AsistenciaXF.Interfaces;
 using Android.App;
 using Android.Content;
 using Android.Hardware.Camera2;
@@ -6,7 +5,6 @@ using Android.Locations;
 using Android.OS;
 using Android.Provider;
 using Android.Runtime;
-using AndroidX.Core.App;
 using Newtonsoft.Json;
 using System;
 using System.IO;

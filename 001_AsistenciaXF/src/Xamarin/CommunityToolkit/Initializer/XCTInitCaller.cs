@@ -1,8 +1,6 @@
 using Android.App;
 using Android.Runtime;
-using AndroidX.Core.App;
 using Xamarin.Forms;
-using Environment = Android.OS.Environment;
 
 namespace Xamarin.CommunityToolkit.Initializer
 {
