@@ -119,7 +119,7 @@ namespace Android
                 if (list.IsGroupingEnabled)
                 {
                     var header = new Label();
-                    header.SetBinding(Label.TextProperty, list.GroupDisplayBinding);
+                    header.SetBinding(Label.TextProperty, ((Binding)list.GroupDisplayBinding).Path);
                     header.BindingContext = group;
                     text.AppendLine("list " + list.StyleId + ": " + header.Text);
                 }
@@ -150,11 +150,12 @@ namespace Android
             return 0;
         });
 
-        /// <summary>Focuses the entry as a finger does (Focused fires), then types the text (TextChanged fires).</summary>
+        /// <summary>Focuses the entry as a finger does (Focused fires), clears it and types the text (TextChanged fires).</summary>
         public static void Type(string name, string value) => Phone.Run(() =>
         {
             var entry = Find<Entry>(name);
             entry.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+            entry.Text = "";
             entry.Text = value;
             return 0;
         });
