@@ -322,8 +322,8 @@ namespace AsistenciaXF
                     bool MarcarConFoto = await MelletiaLib.GetMarcarConFoto();
                     bool MarcarConUbicacionGPS = await MelletiaLib.GetMarcarConUbicacionGPS();
 
-                    // The default of 16 minutes applies when there is no earlier mark today. It
-                    // lets the mark through only while the configured gap is below 16.
+                    // With no earlier mark today the mark goes through whatever the configured
+                    // gap.
                     double Minutos = 16;
 
                     // The first 10 characters of this format are the date part yyyy-MM-dd. The
@@ -340,7 +340,7 @@ namespace AsistenciaXF
                     int TiempoMarcas = await MelletiaLib.GetTiempoEntreMarcas();
                     // The comparison is strict, so with a gap of 15 a mark exactly 15 minutes
                     // after the previous one is rejected.
-                    if (Minutos > TiempoMarcas)
+                    if (FechaGuardada.Trim().Length == 0 || Minutos > TiempoMarcas)
                     {
                         int Index = 0;
                         Index = PkMotivoHExtras.SelectedIndex;

@@ -500,6 +500,7 @@ namespace AsistenciaXF
                             itemTabSCC.CodSedeCCostoCliente = item.CodSedeCCostoCliente;
                             itemTabSCC.DescripcionCCosto = item.DescripcionCCosto;
                             itemTabSCC.EstadoCCosto = true;
+                            await databaseOperations.SedeCCostosClienteInsert(itemTabSCC);
                         }
                     }
                     else
