@@ -16,7 +16,7 @@ namespace AsistenciaXF.Tests
 #else
         const string Configuration = "Release";
 #endif
-        static readonly string Root = FindRoot(AppContext.BaseDirectory);
+        internal static readonly string Root = FindRoot(AppContext.BaseDirectory);
         readonly Process process;
         readonly StringBuilder output = new StringBuilder();
         int mark;
@@ -49,8 +49,10 @@ namespace AsistenciaXF.Tests
         public string WaitFor(string text, int seconds = 40)
         {
             var deadline = DateTime.UtcNow.AddSeconds(seconds);
-            while (DateTime.UtcNow < deadline)
+            for (bool ended = false; DateTime.UtcNow < deadline && !ended; )
             {
+                ended = process.HasExited;
+                if (ended) process.WaitForExit();
                 lock (output)
                 {
                     var all = output.ToString();
