@@ -105,8 +105,7 @@ namespace Xamarin.Essentials
 
     public class GeolocationRequest
     {
-        public GeolocationRequest(GeolocationAccuracy accuracy, TimeSpan timeout) { DesiredAccuracy = accuracy; Timeout = timeout; }
-        public GeolocationAccuracy DesiredAccuracy { get; }
+        public GeolocationRequest(GeolocationAccuracy accuracy, TimeSpan timeout) => Timeout = timeout;
         public TimeSpan Timeout { get; }
     }
 

@@ -17,16 +17,12 @@ namespace Xamarin.Forms
 {
     public static class Forms
     {
-        static bool subscribed;
-
         public static void Init(global::Android.App.Activity activity, global::Android.OS.Bundle bundle)
         {
             Device.PlatformServices = new PhonePlatformServices();
             Device.Info = new PhoneDeviceInfo();
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, PhoneResources>();
-            if (subscribed) return;
-            subscribed = true;
             MessagingCenter.Subscribe<Page, AlertArguments>(typeof(Forms), Page.AlertSignalName, (page, alert) =>
             {
                 var answers = new[] { alert.Accept, alert.Cancel }.Where(answer => answer != null).ToArray();
@@ -77,7 +73,7 @@ namespace Xamarin.Forms
         public string GetMD5Hash(string input) => Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(input))).ToLowerInvariant();
         public Color GetNamedColor(string name) => Color.Default;
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest();
-        public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => new System.Net.Http.HttpClient().GetStreamAsync(uri, cancellationToken);
+        public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => throw new NotSupportedException();
         public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
         public void OpenUriAction(Uri uri) { }
         public void QuitApplication() => Phone.Ended();

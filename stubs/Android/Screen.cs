@@ -30,7 +30,7 @@ namespace Android
 
     public static class Screen
     {
-        public static readonly List<Dialog> Dialogs = new List<Dialog>();
+        internal static readonly List<Dialog> Dialogs = new List<Dialog>();
 
         /// <summary>The hook that the host and the tests set, told of each dialog as it opens.</summary>
         public static Action<Dialog> DialogShown = _ => { };
