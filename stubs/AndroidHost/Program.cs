@@ -24,14 +24,10 @@ for (int i = 0; i < args.Length; i++)
             return 2;
     }
 }
-if (data != null)
-{
-    Directory.CreateDirectory(data);
-    Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
-}
+if (data != null) Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
+Directory.CreateDirectory(Path.GetDirectoryName(Constants.DatabasePath));
 if (api != null)
 {
-    Directory.CreateDirectory(Path.GetDirectoryName(Constants.DatabasePath));
     using var db = new SQLiteConnection(Constants.DatabasePath);
     db.CreateTable<TabURLApiRest>();
     db.DeleteAll<TabURLApiRest>();
