@@ -8,7 +8,7 @@ namespace AsistenciaXF.Tests
         [Fact]
         public void FirstStartShowsTheApiKeyPage()
         {
-            using var phone = new Child("AndroidHost", "--data", Data);
+            using var phone = new Child("AndroidHost", "--data", Path.Combine(Data, "new", "folder"));
             var screen = phone.WaitFor("button BtRestablecer");
             Assert.Contains("== apikey ==", screen);
             Assert.Contains("entry EntApiKey: (Ingrese su API Key)", screen);

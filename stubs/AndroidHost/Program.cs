@@ -25,7 +25,7 @@ for (int i = 0; i < args.Length; i++)
     }
 }
 if (data != null) Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
-Directory.CreateDirectory(Path.GetDirectoryName(Constants.DatabasePath));
+Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create);
 if (api != null)
 {
     using var db = new SQLiteConnection(Constants.DatabasePath);
