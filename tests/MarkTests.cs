@@ -63,8 +63,7 @@ namespace AsistenciaXF.Tests
             server.WaitFor("mark: employee 2001 Jorge Luis, ");
             server.WaitFor(", photo FotoPersonal");
 
-            using var db = new SQLite.SQLiteConnection(DatabasePath);
-            var photo = SKBitmap.Decode(db.ExecuteScalar<byte[]>("select BinaryImagen from TabMarcaciones"));
+            var photo = SKBitmap.Decode(Query<byte[]>("select BinaryImagen from TabMarcaciones"));
             Assert.Equal((155, 206), (photo.Width, photo.Height));
             Assert.True(photo.GetPixel(10, 20).Red > 200 && photo.GetPixel(145, 20).Red > 200);
             Assert.True(photo.GetPixel(10, 185).Red < 50 && photo.GetPixel(145, 185).Red < 50);

@@ -1,6 +1,6 @@
 // Stand-in for the REST server the app talks to: validates API keys and serves the master data of the seed
-// file (--seed FILE, default seed.json beside the program); stores in memory, and prints a line for, each
-// mark, device and log row it receives.
+// file (--seed FILE, default seed.json beside the program); prints a line for each mark, device and log row
+// it receives.
 using System.Text.Json.Nodes;
 
 var builder = WebApplication.CreateBuilder(args);
@@ -9,7 +9,6 @@ var app = builder.Build();
 
 var seed = JsonNode.Parse(File.ReadAllText(app.Configuration["seed"] ?? Path.Combine(AppContext.BaseDirectory, "seed.json")));
 var keys = seed["ApiKeys"].AsArray().ToDictionary(key => (string)key["APIKey"]);
-var received = new List<Dictionary<string, string>>();
 
 JsonArray Answer(string mensaje, JsonObject datos = null)
 {
@@ -57,11 +56,10 @@ app.MapPost("/api/{endpoint}", async (string endpoint, HttpRequest request) =>
             var file = form.Files.GetFile("file");
             if (endpoint == "MarcacionesPost" && file == null)
                 return Results.Json(Answer("La marcación no trae la foto."));
-            if (file != null) fields["file"] = file.FileName + " " + file.Length + " bytes";
             line = "mark: employee " + Field("CodEmpleado") + " " + empleado["Nombres"] + ", " + Field("FechaHoraMarcacion") +
                    ", type " + Field("TipoMarcacion") + ", reason " + Field("IDMotivoHExtras") +
                    ", position " + Field("Latitud") + " " + Field("Longitud") +
-                   ", photo " + (file == null ? "none" : Field("file"));
+                   ", photo " + (file == null ? "none" : file.FileName + " " + file.Length + " bytes");
             answer[0]["EstadoEmpleado"] = (bool)empleado["EstadoEmpleado"];
             break;
         case "PostDispositivos_v2":
@@ -74,7 +72,6 @@ app.MapPost("/api/{endpoint}", async (string endpoint, HttpRequest request) =>
         default:
             return Results.NotFound();
     }
-    lock (received) received.Add(fields);
     Console.WriteLine(line);
     return Results.Json(answer);
 });
