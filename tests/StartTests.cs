@@ -22,6 +22,7 @@ namespace AsistenciaXF.Tests
             phone.WaitFor("[app ended]");
             Assert.True(phone.Exited);
             Assert.DoesNotContain("==", phone.Output);
+            Assert.DoesNotContain("[permission] android.permission.CAMERA", phone.Output);
         }
     }
 }

@@ -67,6 +67,14 @@ namespace Xamarin.Essentials
             Phone.AskPermission(permission.Name, permission.Granted, Platform.Pending(request));
             return request.Task;
         }
+
+        /// <summary>The answer given so far, with no dialog: granted only once the user has allowed it.</summary>
+        public static Task<PermissionStatus> CheckStatusAsync<T>() where T : BasePermission, new()
+        {
+            var permission = new T();
+            lock (Phone.Asked)
+                return Task.FromResult(Phone.Asked.Contains(permission.Name) && permission.Granted ? PermissionStatus.Granted : PermissionStatus.Denied);
+        }
     }
 
     public readonly struct DevicePlatform

@@ -26,6 +26,7 @@ namespace Android.App
     {
         public Intent Intent { get; set; }
         protected internal virtual void OnCreate(Bundle savedInstanceState) { }
+        protected internal virtual void OnDestroy() { }
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [Runtime.GeneratedEnum] Permission[] grantResults) { }
         public void Finish() => Phone.Finish(this);
         public void FinishAffinity()
@@ -160,6 +161,11 @@ namespace Android.Locations
         public void RequestLocationUpdates(string provider, long minTime, float minDistance, ILocationListener listener)
         {
             lock (Listeners) Listeners.Add(listener);
+        }
+
+        public void RemoveUpdates(ILocationListener listener)
+        {
+            lock (Listeners) Listeners.Remove(listener);
         }
     }
 }

@@ -23,8 +23,9 @@ namespace Android
         public static Locations.Location LastFix;
         public static string AndroidId = "5f3c9b2e7a1d4c80";
 
-        /// <summary>Told when a toast is shown or the app has ended (its last activity finished).</summary>
+        /// <summary>Told when a toast or a permission dialog is shown, or the app has ended (its last activity finished).</summary>
         public static Action<string> Toast = _ => { };
+        public static Action<string> PermissionAsked = _ => { };
         public static Action Ended = () => { };
 
         public static readonly List<Activity> Activities = new List<Activity>();
@@ -95,6 +96,7 @@ namespace Android
         {
             bool last;
             lock (Activities) { Activities.Remove(activity); last = Activities.Count == 0; }
+            activity.OnDestroy();
             if (last) Ended();
         }
 
@@ -102,6 +104,7 @@ namespace Android
         internal static void AskPermission(string permission, bool granted, int requestCode)
         {
             var activity = Xamarin.Essentials.Platform.Activity;
+            PermissionAsked(permission + (granted ? ": allowed" : ": denied"));
             Post(() => activity.OnRequestPermissionsResult(requestCode, new[] { permission },
                 new[] { granted ? Content.PM.Permission.Granted : Content.PM.Permission.Denied }));
         }
@@ -110,7 +113,7 @@ namespace Android
         public static void Fix(double latitude, double longitude)
         {
             LastFix = new Locations.Location { Latitude = latitude, Longitude = longitude };
-            foreach (var listener in Locations.LocationManager.Listeners)
+            foreach (var listener in Listeners())
                 Post(() => listener.OnLocationChanged(LastFix));
         }
 
@@ -118,8 +121,13 @@ namespace Android
         public static void SetGps(bool enabled)
         {
             GpsEnabled = enabled;
-            foreach (var listener in Locations.LocationManager.Listeners)
+            foreach (var listener in Listeners())
                 Post(() => { if (enabled) listener.OnProviderEnabled("gps"); else listener.OnProviderDisabled("gps"); });
+        }
+
+        static Locations.ILocationListener[] Listeners()
+        {
+            lock (Locations.LocationManager.Listeners) return Locations.LocationManager.Listeners.ToArray();
         }
 
         static byte[] BlankFrame()

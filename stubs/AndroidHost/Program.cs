@@ -45,6 +45,7 @@ void Draw()
 }
 
 Phone.Toast = text => Print("[toast] " + text);
+Phone.PermissionAsked = text => Print("[permission] " + text);
 Phone.Ended = () => { Print("[app ended]"); Environment.Exit(0); };
 Screen.DialogShown = _ => ThreadPool.QueueUserWorkItem(_ => Draw());
 Phone.Launch(typeof(AsistenciaXF.Droid.MainActivity));

@@ -126,7 +126,8 @@ namespace AsistenciaXF.Droid
 
         /// <summary>
         /// Essentials must see the result first so its pending RequestAsync calls complete. Camera
-        /// and location are then requested again, and their denial messages are built but not sent.
+        /// and location are then only checked, so no dialog is asked for beside OnCreate's, and
+        /// their denial messages are built but not sent.
         /// </summary>
         public async override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Android.Content.PM.Permission[] grantResults)
         {
@@ -135,13 +136,13 @@ namespace AsistenciaXF.Droid
                 Xamarin.Essentials.Platform.OnRequestPermissionsResult(requestCode, permissions, grantResults);
                 base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
                 
-                var status = await Permissions.RequestAsync<Permissions.Camera>();
+                var status = await Permissions.CheckStatusAsync<Permissions.Camera>();
                 if (status == PermissionStatus.Denied)
                 {
                     string devicePermitionCamera = DeviceInfo.Name + " " + DeviceInfo.Model + " denegó permiso a la cámara del dispositivo.";
                 }
 
-                var statusLocation = await Permissions.RequestAsync<Permissions.LocationWhenInUse>();
+                var statusLocation = await Permissions.CheckStatusAsync<Permissions.LocationWhenInUse>();
                 if (statusLocation == PermissionStatus.Denied)
                 {
                     string devicePermitionLocation = DeviceInfo.Name + " " + DeviceInfo.Model + " denegó permiso a la ubicación del dispositivo.";
@@ -155,6 +156,15 @@ namespace AsistenciaXF.Droid
             {
 
             }            
+        }
+
+        /// <summary>
+        /// GPS updates stop with the activity.
+        /// </summary>
+        protected override void OnDestroy()
+        {
+            _locationManager?.RemoveUpdates(this);
+            base.OnDestroy();
         }
 
         /// <summary>
