@@ -62,10 +62,13 @@ namespace AsistenciaXF.Tests
             phone.Send("tap BtTomar");
             phone.WaitFor("button BtRotarFoto: Foto");
             Assert.Equal(270, Query<int>("select FotoRotacion from TabConfiguracionLocal"));
-            phone.Send("tap BtRotarFoto");
-            Assert.Equal(90, QueryUntil("select FotoRotacion from TabConfiguracionLocal", 90));
-            phone.Send("tap BtRotarCamara");
-            Assert.Equal(90, QueryUntil("select CamaraRotacion from TabConfiguracionLocal", 90));
+            foreach (int rotation in new[] { 90, 180, 270, 0 })
+            {
+                phone.Send("tap BtRotarFoto");
+                Assert.Equal(rotation, QueryUntil("select FotoRotacion from TabConfiguracionLocal", rotation));
+                phone.Send("tap BtRotarCamara");
+                Assert.Equal(rotation, QueryUntil("select CamaraRotacion from TabConfiguracionLocal", rotation));
+            }
             phone.Send("tap BtCancelar");
             phone.WaitFor("== Setting ==");
         }

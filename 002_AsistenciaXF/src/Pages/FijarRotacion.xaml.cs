@@ -82,19 +82,13 @@ namespace AsistenciaXF.Pages
                 else
                 {
                     // Each retake after the first adds 90 degrees, so the saved photo rotation
-                    // steps 90, 180, 270 and then back to 90. The counter is wrapped to 0 only
-                    // after 270 has been saved and applied, which means 0 is never saved from here
-                    // and the next press saves 90 again.
-                    FotoRango = FotoRango + 90;
+                    // steps 90, 180, 270, 0 and then 90 again.
+                    FotoRango = (FotoRango + 90) % 360;
                     await database.ConfiguracionLocalFotoUpdate(FotoRango);
                     byte[] imageSmall = await ResizeImage(e.ImageData, FotoRango);
                     imgViewConfig.Source = toImage.ConvertFrom(imageSmall);
                    
                     imgViewPanel.IsVisible = true;
-                    if (FotoRango == 270)
-                    {
-                        FotoRango = 0;
-                    }
                 }
                 LblRotar.IsVisible = true;
                 BtRotarFoto.IsVisible = true;
@@ -121,17 +115,13 @@ namespace AsistenciaXF.Pages
         {
             try { 
                 // This works the same way as the photo counter. The preview rotation goes 90, 180,
-                // 270 and then 90 again, and each value is saved before it is applied. The counter
-                // starts at 0 on every visit, not at the saved value, so the first press always
-                // saves 90.
-                CamaraRango = CamaraRango + 90;
+                // 270, 0 and then 90 again, and each value is saved before it is applied. The
+                // counter starts at 0 on every visit, not at the saved value, so the first press
+                // always saves 90.
+                CamaraRango = (CamaraRango + 90) % 360;
             DatabaseOperations database = new DatabaseOperations();
             await database.ConfiguracionLocalCamaraUpdate(CamaraRango);
             xctCameraViewConfig.Rotation = CamaraRango;
-            if (CamaraRango == 270)
-            {
-                CamaraRango = 0;
-            }
             }
 
         catch (Exception err)
