@@ -28,6 +28,7 @@ namespace AsistenciaXF
         public static string dbPath;
 
         static HttpClient client;
+        static readonly System.Threading.SemaphoreSlim enviandoLog = new System.Threading.SemaphoreSlim(1, 1);
 
         public static async Task<string> GetMotivoHExtras(string APIKey)
         {
@@ -268,10 +269,13 @@ namespace AsistenciaXF
         /// Sends every unprocessed log row to the server, one request per row, in the order the
         /// database returns them. It needs internet access and at least one company row, and only
         /// the first company's codes are used for all rows. Every failure is caught and logged
-        /// through GuardarLogAsync, which in turn starts another EnviarLogAsync.
+        /// through GuardarLogAsync. While one pass runs, another call returns at once, so that the
+        /// same rows are not sent twice and the log of a failure does not start another pass; rows
+        /// left pending go with the next call.
         /// </summary>
         public static async void EnviarLogAsync()
         {
+            if (!enviandoLog.Wait(0)) return;
             await Task.Run(async () =>
             {
                 try
@@ -313,6 +317,7 @@ namespace AsistenciaXF
                     await GuardarLogAsync("EnviarLogAsync exception " + exlog.Message);
                 }
             });
+            enviandoLog.Release();
         }
 
         /// <summary>
