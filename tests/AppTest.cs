@@ -46,7 +46,7 @@ namespace AsistenciaXF.Tests
             phone.WaitFor("[dialog] Melletia Perú te da la bienvenida!");
             phone.Send("answer 4");
             phone.WaitFor("== MainPage ==");
-            phone.WaitFor("*0 Sin horas extras");
+            phone.WaitFor("label LbDatos: Cámaras");
             return phone;
         }
 

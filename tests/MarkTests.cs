@@ -20,6 +20,16 @@ namespace AsistenciaXF.Tests
         }
 
         [Fact]
+        public void AMarkWithNoOvertimeReasonsIsSavedWithReason0()
+        {
+            var server = Server("\"MotivoHExtras\": [", "\"MotivoHExtras\": [], \"SinUso\": [");
+            using var phone = Activated();
+            phone.Send("gps -12.1 -77.0");
+            Assert.Contains("Su marcación se registró correctamente!", Mark(phone, "1001"));
+            server.WaitFor(", type 1, reason 0, position -12.1 -77");
+        }
+
+        [Fact]
         public void AnUnknownCodeIsRefused()
         {
             Server();

@@ -191,6 +191,9 @@ namespace AsistenciaXF
             }
             catch (Exception ex)
             {
+                StkEspera.IsVisible = false;
+                AIPrepara.IsRunning = false;
+                AIPrepara.IsVisible = false;
                 Mensaje = "MediaCaptured exception  " + ex.Message;
                 await MelletiaLibREST.GuardarLogAsync(Mensaje);
                 await DisplayAlert("Melletia Perú", Mensaje, "Aceptar");
@@ -350,8 +353,8 @@ namespace AsistenciaXF
 
                         // The index from the picker is applied to a fresh query. This relies on
                         // MotivoHExtrasSelect returning rows in the same order used to fill the
-                        // picker. It throws if the list is empty.
-                        IDMotivoHExtras = MyMotivoHExtras[Index].IDMotivoHExtras;
+                        // picker. With no reason to pick, 0 is sent.
+                        IDMotivoHExtras = Index >= 0 && Index < MyMotivoHExtras.Count ? MyMotivoHExtras[Index].IDMotivoHExtras : 0;
 
                         if (MarcarConUbicacionGPS)
                         {
@@ -622,6 +625,10 @@ namespace AsistenciaXF
                         string Mensaje = "GuardarMarcacion devolvió " + respuesta;
                         resultado = Mensaje;
                     }
+                }
+                else
+                {
+                    resultado = "GuardarMarcacion no encontró al trabajador " + CodEmpleado + ".";
                 }
 
             }

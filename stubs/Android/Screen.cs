@@ -57,7 +57,7 @@ namespace Android
             }
         }
 
-        /// <summary>The screen as text: the page, its visible labels, entries, buttons, pickers, switches, list rows, then the open dialogs.</summary>
+        /// <summary>The screen as text: the page, its visible labels, entries, buttons, pickers, busy indicators, switches, list rows, then the open dialogs.</summary>
         public static string Text() => Phone.Run(() =>
         {
             var text = new StringBuilder();
@@ -97,6 +97,9 @@ namespace Android
                     break;
                 case Picker picker:
                     text.AppendLine("picker" + name + ": " + string.Join(" | ", picker.Items.Select((item, i) => (i == picker.SelectedIndex ? "*" : "") + i + " " + item)));
+                    break;
+                case ActivityIndicator indicator when indicator.IsRunning:
+                    text.AppendLine("busy" + name);
                     break;
                 case Switch toggle:
                     text.AppendLine("switch" + name + ": " + (toggle.IsToggled ? "on" : "off"));
