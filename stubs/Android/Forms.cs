@@ -1,6 +1,6 @@
 // Stand-in for Xamarin.Forms' Android platform: Forms.Init sets the platform services on the Phone's main
-// thread, LoadApplication puts the app's page on the Screen and sends Appearing as a renderer does, and
-// alerts and action sheets go to the Screen's dialogs.
+// thread, LoadApplication puts the app's page on the Screen and sends Appearing as a renderer does on each
+// push and pop, and alerts and action sheets go to the Screen's dialogs.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -111,6 +111,11 @@ namespace Xamarin.Forms.Platform.Android
                     var stack = navigation.Navigation.NavigationStack;
                     if (stack.Count > 1) ((IPageController)stack[stack.Count - 2]).SendDisappearing();
                     Screen.Appear(e.Page);
+                };
+                navigation.Popped += (sender, e) =>
+                {
+                    ((IPageController)e.Page).SendDisappearing();
+                    Screen.Appear(navigation.CurrentPage);
                 };
             }
             Screen.Appear(application.MainPage);

@@ -246,7 +246,7 @@ namespace AsistenciaXF.Pages
         {
             try
             {
-                await Navigation.PushAsync(new Setting());
+                await Navigation.PopAsync();
             }
             catch (Exception err)
             {
@@ -266,7 +266,7 @@ namespace AsistenciaXF.Pages
         {
             try
             {
-                await Navigation.PushAsync(new Setting());
+                await Navigation.PopAsync();
             }
             catch (Exception err)
             {

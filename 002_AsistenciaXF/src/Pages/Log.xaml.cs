@@ -84,7 +84,7 @@ namespace AsistenciaXF.Pages
         {
             try
             {
-                await Navigation.PushAsync(new Setting());
+                await Navigation.PopAsync();
             }
             catch (Exception ex)
             {

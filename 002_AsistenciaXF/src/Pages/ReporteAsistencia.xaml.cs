@@ -70,7 +70,7 @@ namespace AsistenciaXF.Pages
         {
             try
             {
-                await Navigation.PushAsync(new Setting());
+                await Navigation.PopAsync();
             }
             catch (Exception ex)
             {

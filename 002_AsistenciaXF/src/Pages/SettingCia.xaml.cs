@@ -119,9 +119,7 @@ namespace AsistenciaXF.Pages
         {
             try
             {
-                // Pushes a new options page rather than popping, so each round trip adds another
-                // page to the navigation stack.
-                await Navigation.PushAsync(new Setting());
+                await Navigation.PopAsync();
             }
             catch (Exception ex)
             {
