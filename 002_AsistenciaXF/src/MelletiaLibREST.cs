@@ -41,7 +41,7 @@ namespace AsistenciaXF
                 var uri = await objUrl.GetURLApiRest() + "/api/GetMotivoHExtrasLista/" + APIKey;
 
                 Uri Recurso = new Uri(string.Format(uri, string.Empty));
-                client = new HttpClient();
+                client ??= new HttpClient();
 
                 HttpResponseMessage response = await client.GetAsync(uri);
                 string content = "";
@@ -542,7 +542,7 @@ namespace AsistenciaXF
                         foreach (var item in retEmpleados)
                         {
                             // An error entry from GetEmpleadosv2 is logged and becomes the result.
-                            // Later data entries can still overwrite it.
+                            // A later error entry replaces it.
                             if (item.Mensaje.Trim().Length != 0)
                             {
                                 await GuardarLogAsync(await MetodoActualAsync() + " " + item.Mensaje.Trim());
@@ -555,10 +555,9 @@ namespace AsistenciaXF
                                 empleadosDetalles = item.EmpleadosDetalles;
                                 foreach (var iEmpl in empleadosDetalles)
                                 {
-                                    // resultado is overwritten for every employee. Only the last
-                                    // employee's insert result survives, so an earlier failure is
-                                    // hidden when the last one succeeds.
-                                    resultado = await MelletiaLibREST.ClInsertarEmpleadosAsync(iEmpl.CodCorp,
+                                    // Each employee's insert result is added, so an earlier failure
+                                    // stays in the result when the last one succeeds.
+                                    resultado += await MelletiaLibREST.ClInsertarEmpleadosAsync(iEmpl.CodCorp,
                                                                                              iEmpl.CodEmpresa,
                                                                                              iEmpl.CodSede,
                                                                                              iEmpl.CodSedeCCostoCliente,
