@@ -58,8 +58,7 @@ namespace AsistenciaXF.Tests
                         context.Response.Close();
                     }
                 }
-                catch (HttpListenerException) { }
-                catch (System.ObjectDisposedException) { }
+                catch (System.Exception) { } // the listener was closed
             }) { IsBackground = true }.Start();
 
             using var restarted = Phone();
