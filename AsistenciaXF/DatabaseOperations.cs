@@ -19,7 +19,7 @@ namespace AsistenciaXF
         /// </summary>
         public static readonly AsyncLazy<DatabaseOperations> Instance = new AsyncLazy<DatabaseOperations>(async () =>
         {
-            var instance2 = new DatabaseOperations();
+            var instance = new DatabaseOperations();
 
             // CreateTableAsync creates missing tables and adds new columns to existing ones, so
             // this runs safely on every start.
@@ -36,7 +36,7 @@ namespace AsistenciaXF
             await Database.CreateTableAsync<TabUbicacion>();
             await Database.CreateTableAsync<TabConfiguracion>();
             await Database.CreateTableAsync<TabConfiguracionLocal>();
-            return instance2;
+            return instance;
         });
 
         public DatabaseOperations()

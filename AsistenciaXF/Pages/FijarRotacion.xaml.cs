@@ -11,7 +11,6 @@ using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.CommunityToolkit.Converters;
 using Xamarin.Forms.Internals;
 using static Android.Graphics.Bitmap;
-using PCL = AsistenciaXF;
 using Xamarin.Essentials;
 
 namespace AsistenciaXF.Pages
@@ -34,17 +33,17 @@ namespace AsistenciaXF.Pages
             {
                 // Two or more cameras uses the back camera, exactly one uses the front camera, and
                 // none shows a placeholder image instead of a preview.
-                if (PCL.MelletiaLibREST.ListCameras.Length >= 2)
+                if (MelletiaLibREST.ListCameras.Length >= 2)
                 {
                     xctCameraViewConfig.CameraOptions = CameraOptions.Back;
                        
                 }
-                if (PCL.MelletiaLibREST.ListCameras.Length == 1)
+                if (MelletiaLibREST.ListCameras.Length == 1)
                 {
                     xctCameraViewConfig.CameraOptions = CameraOptions.Front;
                        
                 }
-                if (PCL.MelletiaLibREST.ListCameras.Length == 0)
+                if (MelletiaLibREST.ListCameras.Length == 0)
                 {
                     imgViewConfig.Source = ImageSource.FromFile("NotCamera.png");
                        
@@ -277,7 +276,7 @@ namespace AsistenciaXF.Pages
         {
             try
             {
-                await Navigation.PushAsync(new MainPage(PCL.MelletiaLibREST.ListCameras, PCL.MelletiaLibREST.dbPath));
+                await Navigation.PushAsync(new MainPage(MelletiaLibREST.ListCameras, MelletiaLibREST.dbPath));
             }
             catch (Exception err)
             {
