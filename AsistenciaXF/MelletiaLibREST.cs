@@ -72,7 +72,6 @@ namespace AsistenciaXF
                     using (HttpClient client = new HttpClient())
                     {
                         HttpResponseMessage response = client.GetAsync(uri).Result;
-                        var responseContent = response.Content.ReadAsStringAsync().Result;
 
                         if (response.IsSuccessStatusCode)
                         {
@@ -259,9 +258,8 @@ namespace AsistenciaXF
                 await databaseOperations.LogInsert(tabLog);
                 EnviarLogAsync();
             }
-            catch (Exception exlog)
+            catch (Exception)
             {
-                var resultado = exlog.Message;
             }
         }
 
@@ -344,10 +342,10 @@ namespace AsistenciaXF
 
                         if (response.IsSuccessStatusCode)
                         {
-                            string contentApiKeyValida = await response.Content.ReadAsStringAsync();
+                            string content = await response.Content.ReadAsStringAsync();
                             // A body of "null" deserialises to null. The caller then fails on the
                             // foreach and records the exception.
-                            Lista = JsonConvert.DeserializeObject<List<DatosCorporacion>>(contentApiKeyValida);
+                            Lista = JsonConvert.DeserializeObject<List<DatosCorporacion>>(content);
                         }
                         else
                         {
@@ -606,8 +604,8 @@ namespace AsistenciaXF
 
                         if (response.IsSuccessStatusCode)
                         {
-                            string contentApiKeyValida = await response.Content.ReadAsStringAsync();
-                            Lista = JsonConvert.DeserializeObject<List<Droid.Models.Empleados>>(contentApiKeyValida);
+                            string content = await response.Content.ReadAsStringAsync();
+                            Lista = JsonConvert.DeserializeObject<List<Droid.Models.Empleados>>(content);
                         }
                         else
                         {
@@ -701,7 +699,6 @@ namespace AsistenciaXF
                 catch (Exception exm1)
                 {
                     await GuardarLogAsync("ClValidaExistencia exception " + exm1.Message);
-                    var respuesta = exm1.Message;
                 }
                 return resultado;
             });
@@ -783,8 +780,8 @@ namespace AsistenciaXF
 
                         if (response.IsSuccessStatusCode)
                         {
-                            string contentApiKeyValida = await response.Content.ReadAsStringAsync();
-                            Lista = JsonConvert.DeserializeObject<List<Droid.Models.MotivoHExtras>>(contentApiKeyValida);
+                            string content = await response.Content.ReadAsStringAsync();
+                            Lista = JsonConvert.DeserializeObject<List<Droid.Models.MotivoHExtras>>(content);
                         }
                         else
                         {
@@ -874,8 +871,8 @@ namespace AsistenciaXF
 
                         if (response.IsSuccessStatusCode)
                         {
-                            string contentApiKeyValida = await response.Content.ReadAsStringAsync();
-                            Lista = JsonConvert.DeserializeObject<List<Droid.Models.Configuracion>>(contentApiKeyValida);
+                            string content = await response.Content.ReadAsStringAsync();
+                            Lista = JsonConvert.DeserializeObject<List<Droid.Models.Configuracion>>(content);
                         }
                         else
                         {
