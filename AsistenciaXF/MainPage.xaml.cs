@@ -162,7 +162,7 @@ namespace AsistenciaXF
                 string Extension = ".jpg";
                 string ContentType = "image/jpeg";
 
-                // TipoRegistro 1 marks a save with a photo, and 416 passes 0 for one without. The
+                // TipoRegistro 1 marks a save with a photo; the save without one passes 0. The
                 // values come from fields set in EntCodEmpleado_Completed before Shutter was
                 // called.
                 var salida = await GuardarMarcacion(1, EntCodEmpleado.Text.Trim(), IDMotivoHExtras,
@@ -464,7 +464,7 @@ namespace AsistenciaXF
         }
         
         /// <summary>
-        /// Only latitude and longitude are kept. The other values read here are discarded.
+        /// Only latitude and longitude are kept.
         /// </summary>
         public void OnLocationChanged(Android.Locations.Location location)
         {
@@ -472,9 +472,6 @@ namespace AsistenciaXF
             {
                 Latitud = location.Latitude;
                 Longitud = location.Longitude;
-                double Altitud = location.Altitude;
-                float Velocidad = location.Speed;
-                var Precision = Convert.ToInt16(location.Accuracy);
             }
             catch (System.Exception)
             {
@@ -622,8 +619,7 @@ namespace AsistenciaXF
                     // returned to the caller as the error message.
                     if (respuesta.Trim().Length != 0)
                     {
-                        string Mensaje = "GuardarMarcacion devolvió " + respuesta;
-                        resultado = Mensaje;
+                        resultado = "GuardarMarcacion devolvió " + respuesta;
                     }
                 }
                 else
@@ -634,8 +630,7 @@ namespace AsistenciaXF
             }
             catch (Exception ex)
             {
-                string Mensaje = "GuardarMarcacion exception  " + ex.Message;
-                resultado = Mensaje;
+                resultado = "GuardarMarcacion exception  " + ex.Message;
             }
 
             // An empty string means success, and callers test its trimmed length.
