@@ -67,9 +67,9 @@ namespace AsistenciaXF.Droid
                     return;
                 }
 
-                var loc = (LocationManager)Android.App.Application.Context.GetSystemService("location");
+                var loc = (LocationManager)Android.App.Application.Context.GetSystemService(Context.LocationService);
                 // Only the "gps" provider counts; network-only location still fails this check.
-                if (loc.IsProviderEnabled("gps") == false)
+                if (loc.IsProviderEnabled(LocationManager.GpsProvider) == false)
                 {
                     ErrorMensaje = "Debe activar su ubicación.";
                     await MelletiaLibREST.GuardarLogAsync(DeviceInfo.Name + " " + DeviceInfo.Model + " " + ErrorMensaje);
