@@ -32,7 +32,7 @@ namespace AsistenciaXF.Pages
             {
                 EntApiKey.Focus();
             }
-                        catch (Exception ex)
+            catch (Exception ex)
             {
                 await DisplayAlert("Melletia Perú", ex.Message, "Ok");
             }
@@ -141,7 +141,7 @@ namespace AsistenciaXF.Pages
                     await Navigation.PushAsync(new MainPage(MelletiaLibREST.ListCameras, MelletiaLibREST.dbPath));
                 }
             }
-                        catch (Exception ex)
+            catch (Exception ex)
             {
                 // The overlay is hidden here because any step above may throw while it is still
                 // visible.
@@ -166,7 +166,7 @@ namespace AsistenciaXF.Pages
                 }
                 else await DisplayAlert("Melletia Perú", "No se ha podido restablecer la aplicación, por favor reintente.", "Ok");
             }
-                        catch (Exception ex)
+            catch (Exception ex)
             {
                 await DisplayAlert("Melletia Perú", ex.Message, "Ok");
             }
